@@ -17,7 +17,7 @@ using global::Avalonia.Media.Imaging;
 using global::Avalonia.Platform;
 using global::Avalonia.Markup.Xaml.MarkupExtensions;
 using global::Avalonia.Markup.Xaml.Styling;
-using global::MessageBox.Avalonia.Enums;
+using global::MsBox.Avalonia.Enums;
 using global::RFCoordinator.ViewModels;
 
 namespace RFCoordinator
@@ -163,9 +163,9 @@ namespace RFCoordinator
                                 {
                                     // ERROR in License file: wrongly formatted SERIAL
                                     string strInfo = $"ERROR: File:{Avalonia.Common.S3Utils.__FILE__()}, Line{Avalonia.Common.S3Utils.__LINE__()}, Message: {"Poorly formatted or invalid serial number."}";
-                                    var box = MessageBox.Avalonia.MessageBoxManager
-                                        .GetMessageBoxStandardWindow("LICENSING ERROR", strInfo, MessageBox.Avalonia.Enums.ButtonEnum.Ok, MessageBox.Avalonia.Enums.Icon.None, WindowStartupLocation.CenterScreen);
-                                    await box.Show();
+                                    var box = MsBox.Avalonia.MessageBoxManager
+                                        .GetMessageBoxStandard("LICENSING ERROR", strInfo, MsBox.Avalonia.Enums.ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.None, windowStartupLocation: WindowStartupLocation.CenterScreen);
+                                    await box.ShowWindowAsync();
                                     Utilities.Support.CloseAllWindows();
                                     return;
                                 }
@@ -205,14 +205,13 @@ namespace RFCoordinator
             base.OnFrameworkInitializationCompleted();
         }
         /// <summary>
-        /// Reads the OS from Avalonia's runtime platform service, which must be registered by the
-        /// time framework initialization completes.
+        /// Reads the OS from System.OperatingSystem.
         /// </summary>
         private static OperatingSystemType GetOperatingSystemType()
         {
-            var runtimePlatform = Avalonia.AvaloniaLocator.Current.GetService<IRuntimePlatform>();
-            var systemInfo = runtimePlatform.GetRuntimeInfo();
-            var os = systemInfo.OperatingSystem;
+            var os = System.OperatingSystem.IsWindows() ? OperatingSystemType.WinNT : System.OperatingSystem.IsMacOS() ? OperatingSystemType.OSX
+                : System.OperatingSystem.IsLinux() ? OperatingSystemType.Linux : System.OperatingSystem.IsAndroid() ? OperatingSystemType.Android
+                : System.OperatingSystem.IsIOS() ? OperatingSystemType.iOS : System.OperatingSystem.IsBrowser() ? OperatingSystemType.Browser : OperatingSystemType.Unknown;
             return os;
         }
     }

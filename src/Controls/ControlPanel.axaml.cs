@@ -10,15 +10,16 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Common;
-using MessageBox.Avalonia;
-using MessageBox.Avalonia.Enums;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Enums;
 using RFCoordinator.Models;
 using RFCoordinator.Utilities;
 using AppRunStatus = RFCoordinator.Models.AppState;
 using RFCoordinator.ViewModels;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView.Avalonia;
-using MainWindow = RFCoordinator.Views.MainWindow;
+using MainWindow = RFCoordinator.MainWindow;
+using Chart = RFCoordinator.Models.Chart;
 
 namespace RFCoordinator.Controls
 {
@@ -96,14 +97,14 @@ namespace RFCoordinator.Controls
 
             // Scan Range
 
-            _numStartFreq!.Value = (double)Settings.CurrentStartFreqMHz!;
-            _numStartFreq.Minimum = (double)Device.MinFrequencyMHz;
-            _numStartFreq.Maximum = (double)Device.MaxFrequencyMHz;
+            _numStartFreq!.Value = (decimal?)Settings.CurrentStartFreqMHz!;
+            _numStartFreq.Minimum = (decimal)Device.MinFrequencyMHz;
+            _numStartFreq.Maximum = (decimal)Device.MaxFrequencyMHz;
 
             // Stop uses the same device limits as start.
-            _numStopFreq!.Value = (double)Settings.CurrentStopFreqMHz!;
-            _numStopFreq.Minimum = (double)Device.MinFrequencyMHz;
-            _numStopFreq.Maximum = (double)Device.MaxFrequencyMHz;
+            _numStopFreq!.Value = (decimal?)Settings.CurrentStopFreqMHz!;
+            _numStopFreq.Minimum = (decimal)Device.MinFrequencyMHz;
+            _numStopFreq.Maximum = (decimal)Device.MaxFrequencyMHz;
         }
 
         public void DisableUiDuringScan(bool bDisable)
@@ -190,8 +191,8 @@ namespace RFCoordinator.Controls
                             {
                                 // ... alert user of error, fall thru to exit switch
                                 string message = string.Format($"ERROR: Persisted registration files are missing.");
-                                var dialog = MessageBoxManager.GetMessageBoxStandardWindow("REGISTRATION ERROR", message, icon: MessageBox.Avalonia.Enums.Icon.None);
-                                await dialog.Show();
+                                var dialog = MessageBoxManager.GetMessageBoxStandard("REGISTRATION ERROR", message, icon: MsBox.Avalonia.Enums.Icon.None);
+                                await dialog.ShowWindowAsync();
                                 return;
                             }
                         }
@@ -264,8 +265,8 @@ namespace RFCoordinator.Controls
             }
 
             // Validate start & stop values
-            double dStart_MHz = _numStartFreq!.Value;
-            double dStop_MHz = _numStopFreq!.Value;
+            double dStart_MHz = (double)_numStartFreq!.Value;
+            double dStop_MHz = (double)_numStopFreq!.Value;
 
             // Start and stop are each checked against the device limits, with both ends inclusive.
             // The span between them is not checked here; the lost-focus handlers deal with it.
@@ -293,8 +294,8 @@ namespace RFCoordinator.Controls
         {
             // The boxes are restored to the last accepted range before the message is shown, so
             // the out-of-range input is discarded.
-            _numStartFreq!.Value = (double)Settings.CurrentStartFreqMHz!;
-            _numStopFreq!.Value = (double)Settings.CurrentStopFreqMHz!;
+            _numStartFreq!.Value = (decimal?)Settings.CurrentStartFreqMHz!;
+            _numStopFreq!.Value = (decimal?)Settings.CurrentStopFreqMHz!;
 
             string m1 = string.Format
                 ($"The supported frequency range is: {Device.MinFrequencyMHz} MHz through {Device.MaxFrequencyMHz} MHz.");
@@ -324,8 +325,8 @@ namespace RFCoordinator.Controls
                 return;
             }
 
-            double dStartMHz = _numStartFreq!.Value;
-            double dStopMHz = _numStopFreq!.Value;
+            double dStartMHz = (double)_numStartFreq!.Value;
+            double dStopMHz = (double)_numStopFreq!.Value;
             double dSpanMHz = dStopMHz - dStartMHz;
 
             // Span is too small?
@@ -338,30 +339,30 @@ namespace RFCoordinator.Controls
                     // a minimum span of 10 gives stop 410. If the guard above fails, Settings
                     // keeps its previous values, and the write-back below restores them to both
                     // boxes.
-                    Settings.CurrentStartFreqMHz = _numStartFreq.Value;
-                    Settings.CurrentStopFreqMHz = (_numStartFreq.Value + Device.MinSpanMHz);
+                    Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
+                    Settings.CurrentStopFreqMHz = ((double)_numStartFreq.Value + Device.MinSpanMHz);
                 }
             }
             // Span is too big?
             else if (dSpanMHz > Device.MaxSpanMHz)
             {
                 // Recalculate so that Start & Stop are equal to supported maximum span
-                Settings.CurrentStartFreqMHz = _numStartFreq.Value;
+                Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
                 // Start is kept and stop is pulled in to start plus the maximum span. For example,
                 // start 100 with a maximum span of 500 gives stop 600.
-                Settings.CurrentStopFreqMHz = (_numStartFreq.Value + Device.MaxSpanMHz);
+                Settings.CurrentStopFreqMHz = ((double)_numStartFreq.Value + Device.MaxSpanMHz);
             }
             // Span is good (just right)
             else
             {
-                Settings.CurrentStartFreqMHz = _numStartFreq.Value;
-                Settings.CurrentStopFreqMHz = _numStopFreq.Value;
+                Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
+                Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
             }
 
             // Settings is the source of truth, so the boxes are rewritten from it to show the
             // adjusted range.
-            _numStartFreq.Value = (double)Settings.CurrentStartFreqMHz!;
-            _numStopFreq.Value = (double)Settings.CurrentStopFreqMHz!;
+            _numStartFreq.Value = (decimal?)Settings.CurrentStartFreqMHz!;
+            _numStopFreq.Value = (decimal?)Settings.CurrentStopFreqMHz!;
             // The stored trace belongs to the old range, so it is dropped together with the chart
             // and the autoscale.
             Chart.TraceFrequenciesMHz.Clear();
@@ -390,8 +391,8 @@ namespace RFCoordinator.Controls
                 return;
             }
 
-            double dStartMHz = _numStartFreq!.Value;
-            double dStopMHz = _numStopFreq!.Value;
+            double dStartMHz = (double)_numStartFreq!.Value;
+            double dStopMHz = (double)_numStopFreq!.Value;
             double dSpanMHz = dStopMHz - dStartMHz;
 
             // Span is too small?
@@ -403,26 +404,26 @@ namespace RFCoordinator.Controls
                     // Start is rebuilt as stop minus the minimum span. For example, stop 410 with
                     // a minimum span of 10 gives start 400. If the guard fails, the previous
                     // Settings values come back into the boxes.
-                    Settings.CurrentStartFreqMHz = (_numStopFreq.Value - Device.MinSpanMHz);
-                    Settings.CurrentStopFreqMHz = _numStopFreq.Value;
+                    Settings.CurrentStartFreqMHz = ((double)_numStopFreq.Value - Device.MinSpanMHz);
+                    Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
                 }
             }
             // Span is too big?
             else if (dSpanMHz > Device.MaxSpanMHz)
             {
                 // Recalculate so that Start & Stop are equal to supported maximum span
-                Settings.CurrentStartFreqMHz = (_numStopFreq.Value - Device.MaxSpanMHz);
-                Settings.CurrentStopFreqMHz = _numStopFreq.Value;
+                Settings.CurrentStartFreqMHz = ((double)_numStopFreq.Value - Device.MaxSpanMHz);
+                Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
             }
             // Span is good (just right)
             else
             {
-                Settings.CurrentStartFreqMHz = _numStartFreq.Value;
-                Settings.CurrentStopFreqMHz = _numStopFreq.Value;
+                Settings.CurrentStartFreqMHz = (double)_numStartFreq.Value;
+                Settings.CurrentStopFreqMHz = (double)_numStopFreq.Value;
             }
 
-            _numStartFreq.Value = (double)Settings.CurrentStartFreqMHz!;
-            _numStopFreq.Value = (double)Settings.CurrentStopFreqMHz!;
+            _numStartFreq.Value = (decimal?)Settings.CurrentStartFreqMHz!;
+            _numStopFreq.Value = (decimal?)Settings.CurrentStopFreqMHz!;
             Chart.TraceFrequenciesMHz.Clear();
             Chart.TraceAmplitudesDBM.Clear();
 

@@ -105,7 +105,7 @@ namespace RFCoordinator.Utilities
                         ptAccDots.GeometryFill = null;
                         ptAccDots.GeometryStroke = null;
                         // An empty label keeps the accumulator points out of the tooltip.
-                        ptAccDots.TooltipLabelFormatter = (chartPoint) => { return ""; };
+                        ptAccDots.YToolTipLabelFormatter = (chartPoint) => { return ""; };
                         // A transparent stroke hides the joining line, and the geometry paints are
                         // cleared too, so this series draws nothing visible; it still occupies a
                         // series slot and its tooltip text is empty.
@@ -130,7 +130,7 @@ namespace RFCoordinator.Utilities
                         ptLast.GeometryStroke = null;
                         // The latest trace gives an empty tooltip, so only the averaged trace
                         // reports values on hover.
-                        ptLast.TooltipLabelFormatter = (chartPoint) => { return ""; };
+                        ptLast.YToolTipLabelFormatter = (chartPoint) => { return ""; };
                     }
 
                     LineSeries<ObservablePoint> ptAvg = new LineSeries<ObservablePoint>();
@@ -153,7 +153,7 @@ namespace RFCoordinator.Utilities
                         // SecondaryValue is the X value and PrimaryValue the Y value, so the
                         // tooltip reads frequency to two decimals, then amplitude rounded to whole
                         // dBm, for example "101.25, -73".
-                        ptAvg.TooltipLabelFormatter = (chartPoint) => { return $"{chartPoint.SecondaryValue.ToString("F2") + ", " + chartPoint.PrimaryValue.ToString("F0")}"; };
+                        ptAvg.YToolTipLabelFormatter = (chartPoint) => { return $"{chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0")}"; };
                     }
 
                     // Nothing is assigned when all three flags are set, or when all three are

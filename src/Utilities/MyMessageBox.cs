@@ -1,8 +1,8 @@
 using Avalonia.Controls;
-using MessageBox.Avalonia;
-using MessageBox.Avalonia.BaseWindows.Base;
-using MessageBox.Avalonia.DTO;
-using MessageBox.Avalonia.Enums;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Base;
+using MsBox.Avalonia.Dto;
+using MsBox.Avalonia.Enums;
 using RFCoordinator.Models;
 using System;
 using System.Diagnostics;
@@ -32,7 +32,7 @@ namespace RFCoordinator.Utilities
                     ButtonDefinitions = ButtonEnum.Ok,
                     ContentTitle = strTitle,
                     ContentMessage = strMessage,
-                    Icon = MessageBox.Avalonia.Enums.Icon.Error,
+                    Icon = MsBox.Avalonia.Enums.Icon.Error,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     CanResize = false,
                     MaxWidth = maxWidth,
@@ -42,7 +42,7 @@ namespace RFCoordinator.Utilities
                     Topmost = true,
                     ContentHeader = strTitle,
                 };
-                IMsBoxWindow<ButtonResult> box = MessageBoxManager.GetMessageBoxStandardWindow(messageBoxStandardWindowParams);
+                IMsBox<ButtonResult> box = MessageBoxManager.GetMessageBoxStandard(messageBoxStandardWindowParams);
 
                 if (null == AppData.m_MainWindow)
                 {
@@ -51,7 +51,7 @@ namespace RFCoordinator.Utilities
 
                 }
 
-                await box.ShowDialog(AppData.m_MainWindow);
+                await box.ShowWindowDialogAsync(AppData.m_MainWindow);
             }
             catch (Exception)
             {
@@ -68,7 +68,7 @@ namespace RFCoordinator.Utilities
                     ButtonDefinitions = ButtonEnum.YesNo,
                     ContentTitle = strTitle,
                     ContentMessage = strMessage,
-                    Icon = MessageBox.Avalonia.Enums.Icon.Setting,
+                    Icon = MsBox.Avalonia.Enums.Icon.Setting,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     CanResize = false,
                     MaxWidth = maxWidth,
@@ -78,7 +78,7 @@ namespace RFCoordinator.Utilities
                     Topmost = true,
                     ContentHeader = strTitle,
                 };
-                IMsBoxWindow<ButtonResult> box = MessageBoxManager.GetMessageBoxStandardWindow(messageBoxStandardWindowParams);
+                IMsBox<ButtonResult> box = MessageBoxManager.GetMessageBoxStandard(messageBoxStandardWindowParams);
 
                 if (null == AppData.m_MainWindow)
                 {
@@ -86,7 +86,7 @@ namespace RFCoordinator.Utilities
                     return false;
                 }
 
-                ButtonResult buttonResult = await box.ShowDialog(AppData.m_MainWindow);
+                ButtonResult buttonResult = await box.ShowWindowDialogAsync(AppData.m_MainWindow);
                 if (buttonResult == ButtonResult.Yes)
                 {
                     return true;
@@ -108,7 +108,7 @@ namespace RFCoordinator.Utilities
                     ButtonDefinitions = ButtonEnum.Ok,
                     ContentTitle = strTitle,
                     ContentMessage = strMessage,
-                    Icon = MessageBox.Avalonia.Enums.Icon.Error,
+                    Icon = MsBox.Avalonia.Enums.Icon.Error,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     CanResize = false,
                     MaxWidth = maxWidth,
@@ -118,9 +118,9 @@ namespace RFCoordinator.Utilities
                     Topmost = true,
                 };
 
-                IMsBoxWindow<ButtonResult> box = MessageBoxManager.GetMessageBoxStandardWindow(messageBoxStandardWindowParams);
+                IMsBox<ButtonResult> box = MessageBoxManager.GetMessageBoxStandard(messageBoxStandardWindowParams);
 
-                ButtonResult result = await box.ShowDialog(AppData.m_MainWindow);
+                ButtonResult result = await box.ShowWindowDialogAsync(AppData.m_MainWindow);
                 if (result == ButtonResult.Ok)
                 {
                     if (null != AppData.m_MainWindow)

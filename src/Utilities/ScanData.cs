@@ -1,5 +1,4 @@
 using Avalonia.Controls.Shapes;
-using Dropbox.Api.Team;
 using RFCoordinator.Models;
 using ReactiveUI;
 using SkiaSharp;

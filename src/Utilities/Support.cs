@@ -20,10 +20,11 @@ using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Avalonia;
 using LiveChartsCore.SkiaSharpView.Painting;
 using LiveChartsCore.SkiaSharpView.Painting.Effects;
-using MessageBox.Avalonia.DTO;
-using MessageBox.Avalonia;
-using MessageBox.Avalonia.BaseWindows.Base;
+using MsBox.Avalonia.Dto;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Base;
 using RFCoordinator.Models;
+using Chart = RFCoordinator.Models.Chart;
 using RFCoordinator.ViewModels;
 using RFCoordinator.Views;
 using Rfe;
@@ -681,8 +682,8 @@ namespace RFCoordinator.Utilities
 				if (Avalonia.Common.Licensor.AssociatedSerialNumber.Length < 6)
 				{
 					string strMsg = $"ERROR: File:{__FILE__()}, Line{__LINE__()}, Message: {"Poorly formatted or invalid serial number."}";
-					var msgBox = MessageBox.Avalonia.MessageBoxManager.GetMessageBoxStandardWindow("LICENSING ERROR", strMsg);
-					await msgBox.Show();
+					var msgBox = MsBox.Avalonia.MessageBoxManager.GetMessageBoxStandard("LICENSING ERROR", strMsg);
+					await msgBox.ShowWindowAsync();
 					CloseAllWindows();
 					return;
 				}
@@ -906,10 +907,10 @@ namespace RFCoordinator.Utilities
 			{
 				var sboxParams = new MessageBoxStandardParams
 				{
-					ButtonDefinitions = MessageBox.Avalonia.Enums.ButtonEnum.Ok,
+					ButtonDefinitions = MsBox.Avalonia.Enums.ButtonEnum.Ok,
 					ContentTitle = strTitle,
 					ContentMessage = strMessage,
-					Icon = MessageBox.Avalonia.Enums.Icon.Error,
+					Icon = MsBox.Avalonia.Enums.Icon.Error,
 					WindowStartupLocation = WindowStartupLocation.CenterOwner,
 					CanResize = false,
 					MaxWidth = maxWidth,
@@ -918,9 +919,9 @@ namespace RFCoordinator.Utilities
 					ShowInCenter = true,
 					Topmost = true,
 				};
-				var box = MessageBox.Avalonia.MessageBoxManager.GetMessageBoxStandardWindow(sboxParams);
+				var box = MsBox.Avalonia.MessageBoxManager.GetMessageBoxStandard(sboxParams);
 				if (Models.AppData.m_MainWindow != null)
-					await box.ShowDialog(Models.AppData.m_MainWindow);
+					await box.ShowWindowDialogAsync(Models.AppData.m_MainWindow);
 				else
 					Debugger.Break();
 			}
@@ -936,10 +937,10 @@ namespace RFCoordinator.Utilities
 			{
 				var sboxParams = new MessageBoxStandardParams
 				{
-					ButtonDefinitions = MessageBox.Avalonia.Enums.ButtonEnum.Ok,
+					ButtonDefinitions = MsBox.Avalonia.Enums.ButtonEnum.Ok,
 					ContentTitle = strTitle,
 					ContentMessage = strMessage,
-					Icon = MessageBox.Avalonia.Enums.Icon.Error,
+					Icon = MsBox.Avalonia.Enums.Icon.Error,
 					WindowStartupLocation = WindowStartupLocation.CenterOwner,
 					CanResize = false,
 					MaxWidth = maxWidth,
@@ -949,8 +950,8 @@ namespace RFCoordinator.Utilities
 					Topmost = true,
 				};
 				// The dialog is owned by the main window, and pressing OK closes that window.
-				var result = await MessageBox.Avalonia.MessageBoxManager.GetMessageBoxStandardWindow(sboxParams).ShowDialog(Models.AppData.m_MainWindow);
-				if (result == MessageBox.Avalonia.Enums.ButtonResult.Ok)
+				var result = await MsBox.Avalonia.MessageBoxManager.GetMessageBoxStandard(sboxParams).ShowWindowDialogAsync(Models.AppData.m_MainWindow);
+				if (result == MsBox.Avalonia.Enums.ButtonResult.Ok)
 				{
 					Models.AppData.m_MainWindow.Close();
 				}

@@ -18,10 +18,9 @@ namespace RFCoordinator.Utilities
         /// <returns>The operating system type if available; otherwise, null.</returns>
         private static OperatingSystemType? GetOperatingSystemType()
         {
-            // If no IRuntimePlatform is registered, this returns null, and every caller then
-            // treats the system as neither Windows nor macOS.
-            var runtimePlatform = Avalonia.AvaloniaLocator.Current.GetService<IRuntimePlatform>();
-            return runtimePlatform?.GetRuntimeInfo().OperatingSystem;
+            // Only Windows and macOS are told apart; every caller treats any other system alike.
+            return OperatingSystem.IsWindows() ? OperatingSystemType.WinNT : OperatingSystem.IsMacOS() ? OperatingSystemType.OSX
+                : OperatingSystem.IsLinux() ? OperatingSystemType.Linux : OperatingSystemType.Unknown;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ using System;
 using System.Windows.Input;
 using Avalonia.Controls;
 using RFCoordinator;
-using MessageBox.Avalonia.Models;
+using MsBox.Avalonia.Models;
 
 namespace RFCoordinator.ViewModels
 {
@@ -15,12 +15,12 @@ namespace RFCoordinator.ViewModels
 	{
 		private void OnClickWrapper(object param)
 		{
-            // While Globals.Explorer is null, no handler runs and a Not Connected box appears
+            // While Utilities.Support.OurRfExplorer is null, no handler runs and a Not Connected box appears
             // instead.
-            if (Globals.Explorer == null)
+            if (Utilities.Support.OurRfExplorer == null)
             {
-				var box = MessageBox.Avalonia.MessageBoxManager.GetMessageBoxStandardWindow("Error", "Not Connected");
-				box.Show();
+				var box = MsBox.Avalonia.MessageBoxManager.GetMessageBoxStandard("Error", "Not Connected");
+				box.ShowWindowAsync();
 				return;
             }
          

@@ -6,12 +6,11 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
 using Avalonia.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
-using MessageBox.Avalonia;
+using MsBox.Avalonia;
 
 using RFCoordinator.Models;
 using RFCoordinator.Utilities;
 using RFCoordinator.Views;
-using RFCoordinator.ModelsPartial;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 

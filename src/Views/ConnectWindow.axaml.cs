@@ -12,7 +12,7 @@ using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using ReactiveUI;
 
-using MessageBox.Avalonia.Enums;
+using MsBox.Avalonia.Enums;
 
 using RFCoordinator.Utilities;
 

@@ -15,8 +15,8 @@ using Avalonia.Media;
 using RFCoordinator.Models;
 using Avalonia.Input;
 using Avalonia.Common;
-using MessageBox.Avalonia.Enums;
-using MessageBox.Avalonia;
+using MsBox.Avalonia.Enums;
+using MsBox.Avalonia;
 using Avalonia.Media.Immutable;
 using RFCoordinator.Utilities;
 

@@ -10,9 +10,9 @@ using Avalonia.Styling;
 using Avalonia.VisualTree;
 using System.Reflection.PortableExecutable;
 using Avalonia.Media.Immutable;
-using MessageBox.Avalonia.DTO;
-using MessageBox.Avalonia;
-using MessageBox.Avalonia.Enums;
+using MsBox.Avalonia.Dto;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Enums;
 using System.IO.Ports;
 
 namespace RFCoordinator.Views

@@ -10,7 +10,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Common;
-using MessageBox.Avalonia;
+using MsBox.Avalonia;
 
 using RFCoordinator.Models;
 using RFCoordinator.Utilities;
@@ -26,7 +26,7 @@ public partial class VersionWindow : Window
     public VersionWindow()
     {
         InitializeComponent();
-        FindControl<TextBlock>("CurrentVersionTextBlock").Text = AppData.VersionNumber;
+        this.FindControl<TextBlock>("CurrentVersionTextBlock").Text = AppData.VersionNumber;
     }
 
     private void InitializeComponent()
@@ -158,11 +158,12 @@ public partial class VersionWindow : Window
                         // The inner catch shows the error in a message box and returns null, so
                         // the outer catch only sees failures outside the download and parse.
                         string msgError = $"ERROR: File:{S3Utils.__FILE__()}, Line{S3Utils.__LINE__()}, Message: {Ex.Message}";
-                        MessageBoxManager.GetMessageBoxStandardWindow("VERSION ERROR",
+                        // The box is a window, so it is made on the UI thread.
+                        Avalonia.Threading.Dispatcher.UIThread.Post(() => MessageBoxManager.GetMessageBoxStandard("VERSION ERROR",
                                                         msgError,
-                                                        MessageBox.Avalonia.Enums.ButtonEnum.Ok,
-                                                        MessageBox.Avalonia.Enums.Icon.None,
-                                                        WindowStartupLocation.CenterScreen).Show();
+                                                        MsBox.Avalonia.Enums.ButtonEnum.Ok,
+                                                        MsBox.Avalonia.Enums.Icon.None,
+                                                        windowStartupLocation: WindowStartupLocation.CenterScreen).ShowWindowAsync());
                         return null;
                     }
                 }
