@@ -226,6 +226,7 @@ namespace RFCoordinator.Utilities
             try
             {
                 Charts.PrepSpectrumChart(lvChart);
+                lvChart.Series = Array.Empty<ISeries>();
             }
             catch (Exception ex)
             {
