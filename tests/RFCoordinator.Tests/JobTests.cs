@@ -37,10 +37,10 @@ public class JobTests
             string Search(string title) => Child.Run("xdotool", $"search --name \"^{title}$\"", env);
             await Ui.Until(() => Search("Remote RFExplorer") != "" && Search("Window") != "", 30);
 
-            // The connect window's Cancel button, once drawn.
-            await Task.Delay(1000);
-            Child.Wait(Child.Start("xdotool", $"mousemove --window {Search("Window")} 42 116 click 1", env));
-            Assert.Equal(0, Child.Wait(app, 30));
+            // The connect window's Cancel button, clicked again until it is drawn and answers.
+            for (int i = 0; i < 30 && !app.WaitForExit(1000); i++)
+                Child.Run("xdotool", $"mousemove --window {Search("Window")} 42 116 click 1", env);
+            Assert.Equal(0, Child.Wait(app, 10));
         }
         finally
         {
