@@ -18,9 +18,10 @@ namespace RFCoordinator.Utilities
         /// <returns>The operating system type if available; otherwise, null.</returns>
         private static OperatingSystemType? GetOperatingSystemType()
         {
-            // Only Windows and macOS are told apart; every caller treats any other system alike.
+            // Every caller treats any system other than Windows and macOS alike.
             return OperatingSystem.IsWindows() ? OperatingSystemType.WinNT : OperatingSystem.IsMacOS() ? OperatingSystemType.OSX
-                : OperatingSystem.IsLinux() ? OperatingSystemType.Linux : OperatingSystemType.Unknown;
+                : OperatingSystem.IsLinux() ? OperatingSystemType.Linux : OperatingSystem.IsAndroid() ? OperatingSystemType.Android
+                : OperatingSystem.IsIOS() ? OperatingSystemType.iOS : OperatingSystem.IsBrowser() ? OperatingSystemType.Browser : OperatingSystemType.Unknown;
         }
 
         /// <summary>
