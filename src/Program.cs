@@ -31,7 +31,7 @@ namespace RFCoordinator
 			bool IsSupportedOS = false;
 			try
 			{
-				// Reading the OS type may throw; in that case this method returns no builder.
+				// Reading the OS type may throw; in that case the exception goes on to the caller.
 				OperatingSystemType? OSType = AppData.OurOperatingSystemType;
 				switch (OSType)
 				{
@@ -51,7 +51,7 @@ namespace RFCoordinator
 			catch
 			{
 				// OS not recognized.
-				return null!;
+				throw;
 			}
 
 

@@ -333,7 +333,7 @@ namespace RFCoordinator.Controls
             if (dSpanMHz < Device.MinSpanMHz)
             {
                 // Recalculate so that Start & Stop are equal to supported minimum span
-                if((dStopMHz + Device.MinSpanMHz) < Device.MaxFrequencyMHz)
+                if((dStartMHz + Device.MinSpanMHz) < Device.MaxFrequencyMHz)
                 {
                     // Stop is rebuilt as start plus the minimum span. For example, start 400 with
                     // a minimum span of 10 gives stop 410. If the guard above fails, Settings
@@ -399,7 +399,7 @@ namespace RFCoordinator.Controls
             if (dSpanMHz < Device.MinSpanMHz)
             {
                 // Recalculate so that Start & Stop are equal to supported minimum span
-                if((dStartMHz - Device.MinSpanMHz) > Device.MinFrequencyMHz)
+                if((dStopMHz - Device.MinSpanMHz) > Device.MinFrequencyMHz)
                 {
                     // Start is rebuilt as stop minus the minimum span. For example, stop 410 with
                     // a minimum span of 10 gives start 400. If the guard fails, the previous

@@ -74,8 +74,8 @@ namespace RFCoordinator.Utilities
 
 
         /// <summary>
-        /// Rebuilds the axes, then shows any one or two of the accumulated scans, the latest sweep
-        /// and the averaged sweep; nothing in this method is awaited, so it runs to completion
+        /// Rebuilds the axes, then shows those of the accumulated scans, the latest sweep and the
+        /// averaged sweep that are asked for; nothing in this method is awaited, so it runs to completion
         /// synchronously. Exceptions are reported through Support and not rethrown.
         /// </summary>
         public static async System.Threading.Tasks.Task UpdateSpectrumTraceChart(CartesianChart lvChart, bool bShowAccumulatingSubscans, bool bShowLastTrace, bool bShowAverageTrace)
@@ -102,13 +102,12 @@ namespace RFCoordinator.Utilities
 
                         ptAccDots.Values = pts;
                         ptAccDots.Fill = null;
-                        ptAccDots.GeometryFill = null;
+                        ptAccDots.GeometryFill = new SolidColorPaint(Charts.s_gray1);
                         ptAccDots.GeometryStroke = null;
+                        ptAccDots.GeometrySize = 3;
                         // An empty label keeps the accumulator points out of the tooltip.
                         ptAccDots.YToolTipLabelFormatter = (chartPoint) => { return ""; };
-                        // A transparent stroke hides the joining line, and the geometry paints are
-                        // cleared too, so this series draws nothing visible; it still occupies a
-                        // series slot and its tooltip text is empty.
+                        // A transparent stroke hides the joining line, so only the dots are drawn.
                         ptAccDots.Stroke = new SolidColorPaint(SKColors.Transparent) { StrokeThickness = 1 };
                     }
 
@@ -156,10 +155,12 @@ namespace RFCoordinator.Utilities
                         ptAvg.YToolTipLabelFormatter = (chartPoint) => { return $"{chartPoint.Coordinate.SecondaryValue.ToString("F2") + ", " + chartPoint.Coordinate.PrimaryValue.ToString("F0")}"; };
                     }
 
-                    // Nothing is assigned when all three flags are set, or when all three are
-                    // clear, so lvChart keeps the series it already had; PrepSpectrumChart above
-                    // has only replaced the axes.
-                    if (!(bShowAccumulatingSubscans && bShowLastTrace && bShowAverageTrace))
+                    // All three flags give all three series, and no flag gives no series.
+                    if (bShowAccumulatingSubscans && bShowLastTrace && bShowAverageTrace)
+                    {
+                        lvChart.Series = new ISeries[] { ptAccDots, ptLast, ptAvg };
+                    }
+                    else
                     {
                         if (bShowAccumulatingSubscans && bShowLastTrace)
                         {
@@ -202,6 +203,10 @@ namespace RFCoordinator.Utilities
                             {
                                ptAvg
                             };
+                        }
+                        else
+                        {
+                            lvChart.Series = Array.Empty<ISeries>();
                         }
                     }
 

@@ -120,7 +120,7 @@ namespace RFCoordinator.Utilities
 
                 IMsBox<ButtonResult> box = MessageBoxManager.GetMessageBoxStandard(messageBoxStandardWindowParams);
 
-                ButtonResult result = await box.ShowWindowDialogAsync(AppData.m_MainWindow);
+                ButtonResult result = null != AppData.m_MainWindow ? await box.ShowWindowDialogAsync(AppData.m_MainWindow) : await box.ShowWindowAsync();
                 if (result == ButtonResult.Ok)
                 {
                     if (null != AppData.m_MainWindow)

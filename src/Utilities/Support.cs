@@ -314,7 +314,7 @@ namespace RFCoordinator.Utilities
 			}
 			catch (Exception ex)
 			{
-				return true;
+				return false;
 			}
 			return true;
 		}
@@ -657,7 +657,8 @@ namespace RFCoordinator.Utilities
 				// this list and is expected to include the latest trace.
 				Chart.PrevTraces_AmplitudesDBM.Add(Chart.TraceAmplitudesDBM.ToArray());  // Add latest trace set
 
-				if (Subscan.ApplyAutoscaling)
+				// A sweep of another size than 112 leaves the trace empty, and the scale as it was.
+				if (Subscan.ApplyAutoscaling && Chart.TraceAmplitudesDBM.Count > 0)
 				{
 					// The top of the scale is the larger of the trace peak and the threshold plus
 					// 10 dB, so the threshold line always has at least 10 dB of headroom. Example:
@@ -700,7 +701,7 @@ namespace RFCoordinator.Utilities
 					await MyFTP.UploadFileAsync(RFCoordinator.Models.AppData.Filename_DATA, strObjectName);
 					CountUploads++;
 
-					NameScopeExtensions.Find<Label>(MainWindowViewModel._ourControlPanel, "lblCountUploads").Content = $"# Uploads: {CountUploads/2}";
+					NameScopeExtensions.Find<Label>(MainWindowViewModel._ourControlPanel, "lblCountUploads").Content = $"# Uploads: {CountUploads}";
 				}
 			}
 		}
@@ -786,7 +787,7 @@ namespace RFCoordinator.Utilities
 			{
 				if (RFCoordinator.Models.AppData.OurOperatingSystemType == OperatingSystemType.WinNT)
 				{
-					Process process = Process.Start(new ProcessStartInfo
+					using Process process = Process.Start(new ProcessStartInfo
 					{
 						FileName = "driverquery.exe",
 						RedirectStandardOutput = true,   //This makes the Process capable of being redirected
@@ -808,7 +809,7 @@ namespace RFCoordinator.Utilities
 				}
 				else if (RFCoordinator.Models.AppData.OurOperatingSystemType == OperatingSystemType.OSX)
 				{
-					Process process = Process.Start(new ProcessStartInfo
+					using Process process = Process.Start(new ProcessStartInfo
 					{
 						FileName = "ls",
 						Arguments = "-al /dev",

@@ -43,19 +43,17 @@ namespace RFCoordinator.Utilities
                     string strKeyPair = "SYSTEM\\CurrentControlSet\\Enum\\USB\\VID_10C4&PID_EA60";
 
                     // Open Silicon Labs registry entry
-                    RegistryKey SiliconLabsSubKey;
-                    // The Silicon Labs key opened above is never read in this method, so a missing
+                    // The Silicon Labs key opened here is never read in this method, so a missing
                     // VID/PID entry does not stop the DEVICEMAP lookup.
-                    RegistryKey DeviceMapSubKey;
 
                     // Open the subkey for Silicon Labs devices
-                    SiliconLabsSubKey = Registry.LocalMachine.OpenSubKey(
+                    using RegistryKey SiliconLabsSubKey = Registry.LocalMachine.OpenSubKey(
                         strKeyPair,
                         RegistryKeyPermissionCheck.ReadSubTree,
                         RegistryRights.EnumerateSubKeys | RegistryRights.QueryValues);
 
                     //HARDWARE\DEVICEMAP - Contains information about device-to-driver mappings.
-                    DeviceMapSubKey = Registry.LocalMachine.OpenSubKey(
+                    using RegistryKey DeviceMapSubKey = Registry.LocalMachine.OpenSubKey(
                     "HARDWARE\\DEVICEMAP",
                     RegistryKeyPermissionCheck.ReadSubTree,
                     RegistryRights.EnumerateSubKeys | RegistryRights.QueryValues);
@@ -69,8 +67,7 @@ namespace RFCoordinator.Utilities
                     }
 
                     // Open the subkey SERIALCOMM
-                    RegistryKey SerialCommSubKey;
-                    SerialCommSubKey = DeviceMapSubKey.OpenSubKey(
+                    using RegistryKey SerialCommSubKey = DeviceMapSubKey.OpenSubKey(
                     "SERIALCOMM",
                     RegistryKeyPermissionCheck.ReadSubTree,
                     RegistryRights.EnumerateSubKeys | RegistryRights.QueryValues);
@@ -124,7 +121,7 @@ namespace RFCoordinator.Utilities
 
                     //Mac OS
                     //Device Path for RF-Explorer USB: /dev/cu.usbserial-0001 VID:PID=10C4:EA60
-                    var process = Process.Start(new ProcessStartInfo
+                    using var process = Process.Start(new ProcessStartInfo
                     {
                         FileName = "ls",
                         Arguments = "-al /dev",
@@ -163,10 +160,12 @@ namespace RFCoordinator.Utilities
                         }
                     }
 
-                    // The process is still waited on after an early break, so the remaining output
-                    // stays unread until ls exits.
+                    // The output left after an early break is drained, so ls can exit.
                     if (null != process)
+                    {
+                        process.StandardOutput.ReadToEnd();
                         process.WaitForExit();
+                    }
 
                     if (0 < iUSBSerialPortsFound)
                     {
@@ -211,10 +210,8 @@ namespace RFCoordinator.Utilities
                     string strKeyPair = "SYSTEM\\CurrentControlSet\\Enum\\USB\\VID_10C4&PID_EA60";
 
                     // Open Silicon Labs registry entry
-                    RegistryKey SiliconLabsSubKey;
-
                     // Open the subkey for Silicon Labs devices
-                    SiliconLabsSubKey = Registry.LocalMachine.OpenSubKey(
+                    using RegistryKey SiliconLabsSubKey = Registry.LocalMachine.OpenSubKey(
                         strKeyPair,
                         RegistryKeyPermissionCheck.ReadSubTree,
                         RegistryRights.EnumerateSubKeys | RegistryRights.QueryValues);
@@ -230,7 +227,7 @@ namespace RFCoordinator.Utilities
                             // false, instead of skipping that device and trying the next.
                             try
                             {
-                                RegistryKey? SilDeviceKey = SiliconLabsSubKey.OpenSubKey(
+                                using RegistryKey? SilDeviceKey = SiliconLabsSubKey.OpenSubKey(
                                     DeviceKeyName,
                                     RegistryKeyPermissionCheck.ReadSubTree,
                                     RegistryRights.EnumerateSubKeys | RegistryRights.QueryValues);
@@ -241,17 +238,15 @@ namespace RFCoordinator.Utilities
 
                                     if (obj != null)
                                     {
-                                        RegistryKey? SilDeviceParam = SilDeviceKey.OpenSubKey(
+                                        using RegistryKey? SilDeviceParam = SilDeviceKey.OpenSubKey(
                                             "Device Parameters",
                                             RegistryKeyPermissionCheck.ReadSubTree,
                                             RegistryRights.QueryValues);
 
                                         if (null != SilDeviceParam)
                                         {
-                                            // GetValue returns null when PortName is absent, so
-                                            // ToString would throw here and the catch below would
-                                            // report false.
-                                            string PortName = SilDeviceParam.GetValue("PortName").ToString();
+                                            // GetValue returns null when PortName is absent.
+                                            string PortName = SilDeviceParam.GetValue("PortName")?.ToString();
                                             strDriverName = obj.ToString();
                                             return true;
                                         }
@@ -277,7 +272,7 @@ namespace RFCoordinator.Utilities
                 {
                     //Mac OS
                     //See if the new DriverKit extension for Mac has been registered
-                    var process = Process.Start(new ProcessStartInfo
+                    using var process = Process.Start(new ProcessStartInfo
                     {
                         FileName = "ls",
                         Arguments = "-l /System/Library/DriverExtensions",
@@ -348,7 +343,7 @@ namespace RFCoordinator.Utilities
 
                     // ioreg -r -c prints only the subtrees rooted at objects of class
                     // AppleUSBSLCOM.
-                    var process = Process.Start(new ProcessStartInfo
+                    using var process = Process.Start(new ProcessStartInfo
                     {
                         FileName = "ioreg",
                         Arguments = "-rc AppleUSBSLCOM",

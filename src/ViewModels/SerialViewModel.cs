@@ -13,14 +13,13 @@ public class SerialViewModel : ViewModelBase
     private CancellationTokenSource _cts = new();
 
     /// <summary>
-    /// Closes the connect window and the main window, not a serial window.
+    /// Closes the serial window and ends the wait for it.
     /// </summary>
     public void OnCancel()
     {
-        if (AppData.m_ConnectWindow != null)
-            AppData.m_ConnectWindow.Close();
-        if (AppData.m_MainWindow != null)
-            AppData.m_MainWindow.Close();
+        if (AppData.m_SerialWindow != null)
+            AppData.m_SerialWindow.Close();
+        AppData.SerialStatus = 0;
 
         // Cancelling is one-way; the token stays cancelled afterwards.
         _cts.Cancel();

@@ -14,13 +14,9 @@ public partial class SplashScreenViewModel : ObservableObject
 
     private readonly CancellationTokenSource _cts = new();
 
-    /// <summary>
-    /// Writes the backing field directly, so no property change is raised and a bound view keeps
-    /// showing the old message.
-    /// </summary>
     public void Cancel()
     {
-        _splashMessage = "Cancelling...";
+        SplashMessage = "Cancelling...";
         _cts.Cancel();
     }
 

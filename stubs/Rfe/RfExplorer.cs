@@ -1,7 +1,7 @@
 // Stand-in for the RF Explorer spectrum analyzer and its .NET library (namespaces Rfe and
 // Rfe.SpectrumAnalyzer): neither the device nor the library can be had here. It acts as one
-// attached WSUB1G+ analyzer with 112 sweep points, and computes each sweep from the configured
-// frequencies: a noise floor with a few carriers at fixed frequencies.
+// attached WSUB1G+ analyzer with 112 sweep points (a setting, as on the device), and computes each
+// sweep from the configured frequencies: a noise floor with a few carriers at fixed frequencies.
 using System;
 
 namespace Rfe
@@ -60,7 +60,7 @@ namespace Rfe.SpectrumAnalyzer
         public Frequency Stop { get; internal set; }
         public Frequency Step { get; internal set; }
         public Frequency Rbw => Step;
-        public int SweepPoints { get; } = 112;
+        public int SweepPoints { get; set; } = 112;
         public Mode Mode { get; } = Mode.SpectrumAnalyzer;
     }
 

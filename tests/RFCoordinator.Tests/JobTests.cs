@@ -142,7 +142,8 @@ public class JobTests
         Assert.True(Ui.Panel.Find<Button>("btnStop").IsVisible);
         await Ui.Until(() => lblCountUploads.Content != null);
 
-        Assert.Equal(File.ReadAllText(AppData.Filename_DATA), File.ReadAllText(uploaded));
+        // Later passes rewrite the amplitudes of the file; the uploaded one has the same frequencies.
+        Assert.Equal(File.ReadAllLines(AppData.Filename_DATA).Select(l => l.Split(':')[0]), File.ReadAllLines(uploaded).Select(l => l.Split(':')[0]));
         string[] lines = File.ReadAllLines(AppData.Filename_DATA);
         Assert.Equal(new[] { "470", "600" }, lines[..2]);
         Assert.Equal(112, lines.Length - 2);
@@ -160,6 +161,15 @@ public class JobTests
         Assert.True(main.Find<NativeMenuBar>("mnuBar").IsHitTestVisible);
         Assert.True(Ui.Panel.Find<Button>("btnStart").IsVisible);
         Assert.Equal(AppState.IsStopped, AppData.OurAppState);
+        await Task.Delay(300);
+
+        // A sweep of another size is left out of the trace, and the scan goes on.
+        Support.OurRfExplorer!.Config.SweepPoints = 100;
+        Ui.Panel.Find<Button>("btnStart").Press();
+        await Ui.Until(() => Chart.PrevTraces_AmplitudesDBM.Count == 3);
+        Assert.True(AppData.IsPermittedToScan);
+        Assert.Empty(PlottedY());
+        Ui.Panel.Find<Button>("btnStop").Press();
         await Task.Delay(300);
     }
 
@@ -288,6 +298,14 @@ public class JobTests
 
         Assert.Equal(0, AppData.SerialStatus);
         Assert.False(serial.IsVisible);
+
+        // Cancel closes the serial window alone.
+        AppData.m_SerialViewModel = new SerialViewModel();
+        Ui.MenuItem(main, "Help", "Test Serial Port").Command!.Execute(null);
+        AppData.m_SerialViewModel.OnCancel();
+        Assert.Equal(0, AppData.SerialStatus);
+        Assert.False(AppData.m_SerialWindow.IsVisible);
+        Assert.True(main.IsVisible);
     }
 
     [AvaloniaFact]

@@ -1,9 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Common;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using LiveChartsCore.Defaults;
+using LiveChartsCore.SkiaSharpView;
+using LiveChartsCore.SkiaSharpView.Painting;
 using RFCoordinator.Models;
 using RFCoordinator.Utilities;
 using Chart = RFCoordinator.Models.Chart;
@@ -28,6 +32,25 @@ public class RuleTests
         var average = Support.ComputeMedianTraceAmplitudes();
         Assert.Equal(-196.0 / 3, average[0], 9);
         Assert.Equal(-250.0 / 3, average[1], 9);
+    }
+
+    [AvaloniaFact]
+    public async Task Spectrum_chart_shows_the_requested_traces_and_visible_subscan_dots()
+    {
+        Ui.Reset();
+        Ui.OpenMainWindow();
+        Support.OnTestDemoScan();
+        Chart.AveragedFrequenciesMHz.AddRange(Chart.TraceFrequenciesMHz);
+        Chart.AveragedTraceAmplitudesDBM.AddRange(Chart.TraceAmplitudesDBM);
+        var chart = MainWindow.OurSpectrumChart;
+
+        await Charts.UpdateSpectrumTraceChart(chart, true, true, true);
+        Assert.Equal(3, chart.Series.Count());
+        var dots = Assert.IsType<SolidColorPaint>(((LineSeries<ObservablePoint>)chart.Series.First()).GeometryFill);
+        Assert.NotEqual(0, dots.Color.Alpha);
+
+        await Charts.UpdateSpectrumTraceChart(chart, false, false, false);
+        Assert.Empty(chart.Series);
     }
 
     [AvaloniaFact]
@@ -63,8 +86,10 @@ public class RuleTests
 
     [AvaloniaTheory]
     [InlineData("NumStartFreq", 0.05, 960, 400, 402, 400, 405)]
+    [InlineData("NumStartFreq", 0.05, 960, 958, 600, 470, 600)]
     [InlineData("NumStartFreq", 0.05, 960, 100, 600, 100, 250)]
     [InlineData("NumStopFreq", 0.05, 960, 500, 502, 497, 502)]
+    [InlineData("NumStopFreq", 0.05, 960, 500, 2, 470, 600)]
     [InlineData("NumStopFreq", 0.05, 960, 100, 600, 450, 600)]
     [InlineData("NumStartFreq", 480, 960, 475, 600, 470, 600)]
     [InlineData("NumStopFreq", 0.05, 550, 470, 590, 470, 600)]
