@@ -75,8 +75,8 @@ namespace RFCoordinator.Utilities
 
         /// <summary>
         /// Rebuilds the axes, then shows those of the accumulated scans, the latest sweep and the
-        /// averaged sweep that are asked for; nothing in this method is awaited, so it runs to completion
-        /// synchronously. Exceptions are reported through Support and not rethrown.
+        /// averaged sweep that are asked for; nothing in this method is awaited, so it runs to
+        /// completion synchronously. Exceptions are reported through Support and not rethrown.
         /// </summary>
         public static async System.Threading.Tasks.Task UpdateSpectrumTraceChart(CartesianChart lvChart, bool bShowAccumulatingSubscans, bool bShowLastTrace, bool bShowAverageTrace)
         {
