@@ -40,8 +40,6 @@ namespace RFCoordinator.Utilities
             {
                 for (k = 0; k < 100; k++)
                 {
-                    j = j;
-                    k = k;
                     // Next's upper bound is exclusive, so weights fall between 100 and 299.
                     i = rnd.Next(100, 300);
                     // Points are stored row by row, so c runs from 0 to 9999 and exactly fills the
@@ -263,7 +261,7 @@ namespace RFCoordinator.Utilities
                     data[i] = new ObservablePoint(RFCoordinator.Models.Chart.TraceFrequenciesMHz[i], RFCoordinator.Models.Chart.TraceAmplitudesDBM[i]);
                 }
 
-                var Values = new LineSeries<ObservablePoint>
+                var series = new LineSeries<ObservablePoint>
                 {
                     Values = data,
                     Fill = null,
@@ -274,7 +272,7 @@ namespace RFCoordinator.Utilities
 
                 lvChart.Series = new ISeries[]
                 {
-                   Values
+                   series
                 };
 
             }
@@ -297,7 +295,7 @@ namespace RFCoordinator.Utilities
             lvChart.EasingFunction = null;
             // The first argument is alpha, so an alpha of 0 gives a fully transparent background.
             lvChart.Background = new Avalonia.Media.SolidColorBrush(new Avalonia.Media.Color(0, 11, 11, 11));
-            var currentTheme = new Axis
+            var xAxis = new Axis
             {
                 MinLimit = RFCoordinator.Models.Settings.CurrentStartFreqMHz,
                 MaxLimit = RFCoordinator.Models.Settings.CurrentStopFreqMHz,
@@ -322,7 +320,7 @@ namespace RFCoordinator.Utilities
                 maxAmp = RFCoordinator.Models.Subscan.Autoscale_MaxY;
             }
             
-            var currentTheme2 = new Axis
+            var yAxis = new Axis
             {
                 MinLimit = minAmp,
                 MaxLimit = maxAmp,
@@ -339,24 +337,24 @@ namespace RFCoordinator.Utilities
 
             // This replaces the NamePaint set in the initializer above, so the axis title is drawn
             // in s_gray with Roboto rather than in s_gray1.
-            currentTheme.NameTextSize = 14;
-            currentTheme.NamePaint = new SolidColorPaint
+            xAxis.NameTextSize = 14;
+            xAxis.NamePaint = new SolidColorPaint
             {
                 Color = Charts.s_gray,
                 FontFamily = "Roboto",
                 SKFontStyle = new SKFontStyle(SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright),
             };
 
-            currentTheme2.NameTextSize = 14;
-            currentTheme2.NamePaint = new SolidColorPaint
+            yAxis.NameTextSize = 14;
+            yAxis.NamePaint = new SolidColorPaint
             {
                 Color = Charts.s_gray,
                 FontFamily = "Roboto",
                 SKFontStyle = new SKFontStyle(SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright),
             };
 
-            lvChart.XAxes = new List<Axis> { currentTheme };
-            lvChart.YAxes = new List<Axis> { currentTheme2 };
+            lvChart.XAxes = new List<Axis> { xAxis };
+            lvChart.YAxes = new List<Axis> { yAxis };
 
             return true;
         }
