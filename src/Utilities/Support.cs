@@ -653,7 +653,7 @@ namespace RFCoordinator.Utilities
 				{
 					Chart.PrevTraces_AmplitudesDBM.RemoveAt(0); // Remove the oldest TraceY so you can 
 				}
-				// This must run before ComputeMedianTraceAmplitudes, because the average reads
+				// This must run before ComputeAveragedTraceAmplitudes, because the average reads
 				// this list and is expected to include the latest trace.
 				Chart.PrevTraces_AmplitudesDBM.Add(Chart.TraceAmplitudesDBM.ToArray());  // Add latest trace set
 
@@ -670,7 +670,7 @@ namespace RFCoordinator.Utilities
 				// Each scan gets a new list for the averaged frequencies, so earlier references to
 				// the old list are left unchanged.
 				Chart.AveragedFrequenciesMHz = new List<double>(Chart.TraceFrequenciesMHz);
-				Chart.AveragedTraceAmplitudesDBM = ComputeMedianTraceAmplitudes();
+				Chart.AveragedTraceAmplitudesDBM = ComputeAveragedTraceAmplitudes();
 
 				// BOTTOM of all SUBSCANS -------------------------
 				await Charts.UpdateSpectrumTraceChart(MainWindow.OurSpectrumChart, false, false, true);
@@ -717,7 +717,7 @@ namespace RFCoordinator.Utilities
 		/// returns a copy of the current trace. Example: at one index the traces hold -78, -89 and
 		/// -29, so the sum is -196 and the result is -196 / 3 = -65.33.
 		/// </summary>
-		public static List<double> ComputeMedianTraceAmplitudes()
+		public static List<double> ComputeAveragedTraceAmplitudes()
 		{
 			/* Get the 'raw' data
 			Sample RAW Data: 
@@ -729,7 +729,7 @@ namespace RFCoordinator.Utilities
 				2	   	463	   -100
 				3	   	463	   -100
 
-			* Perform Median, i.e. we want to average all three instances of
+			* Perform Average, i.e. we want to average all three instances of
 				"X    462   -_dB"
 				"X    463   -_dB"
 				etc.

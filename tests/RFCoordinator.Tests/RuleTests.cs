@@ -23,13 +23,13 @@ public class RuleTests
         Ui.Reset();
         Chart.TraceAmplitudesDBM.AddRange(new[] { -70.0, -80.0 });
 
-        Assert.Equal(new[] { -70.0, -80.0 }, Support.ComputeMedianTraceAmplitudes());
+        Assert.Equal(new[] { -70.0, -80.0 }, Support.ComputeAveragedTraceAmplitudes());
         Chart.PrevTraces_AmplitudesDBM.Add(new[] { -10.0, -20.0 });
-        Assert.Equal(new[] { -70.0, -80.0 }, Support.ComputeMedianTraceAmplitudes());
+        Assert.Equal(new[] { -70.0, -80.0 }, Support.ComputeAveragedTraceAmplitudes());
 
         Chart.PrevTraces_AmplitudesDBM.Clear();
         Chart.PrevTraces_AmplitudesDBM.AddRange(new[] { new[] { -78.0, -50.0 }, new[] { -89.0, -100.0 }, new[] { -29.0, -100.0 } });
-        var average = Support.ComputeMedianTraceAmplitudes();
+        var average = Support.ComputeAveragedTraceAmplitudes();
         Assert.Equal(-196.0 / 3, average[0], 9);
         Assert.Equal(-250.0 / 3, average[1], 9);
     }
