@@ -123,11 +123,9 @@ namespace RFCoordinator
                                     for (int i = 0; i < iNHostnames; i++)
                                     {
                                         string strHostname = Models.AppData.Hostnames[i];
-                                        Avalonia.Common.MyFTP ftpz = new Avalonia.Common.MyFTP();
                                         bHostnameValid = await Avalonia.Common.MyFTP.IsValidHostname(strHostname);
                                         if (bHostnameValid == true)
                                         {
-                                            bHostnameValid = true;
                                             Avalonia.Common.MyFTP.MY_FTP_HOSTNAME = strHostname;
                                             break;
                                         }
@@ -173,7 +171,6 @@ namespace RFCoordinator
                                 // The remote object name joins licence key and serial, e.g. key
                                 // "K1" and serial "123456" give "K1.123456.DATA.csv".
                                 string strObjectName = $"{Avalonia.Common.Licensor.AssociatedLicenseKey}.{Avalonia.Common.Licensor.AssociatedSerialNumber}.DATA.csv";
-                                Avalonia.Common.MyFTP ftp = new Avalonia.Common.MyFTP();
                                 // The remote file is deleted only when it exists on the chosen
                                 // host, so a first run with no prior upload goes on without error.
                                 if (await Avalonia.Common.MyFTP.DoesFileExist(strObjectName))

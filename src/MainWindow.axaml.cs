@@ -49,7 +49,6 @@ namespace RFCoordinator
 
                     //Then remove the uploaded data, if it exists
                     string strObjectName = $"{Avalonia.Common.Licensor.AssociatedLicenseKey}.{Avalonia.Common.Licensor.AssociatedSerialNumber}.DATA.csv";
-                    Avalonia.Common.MyFTP myFTP = new Avalonia.Common.MyFTP();
                     // The delete is only attempted when the object name is found on the server.
                     if (await Avalonia.Common.MyFTP.DoesFileExist(strObjectName))   //See if we have this filename already on the server
                         await Avalonia.Common.MyFTP.DeleteFile(strObjectName);

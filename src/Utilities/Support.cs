@@ -196,8 +196,8 @@ namespace RFCoordinator.Utilities
 			Random r = new Random();
 			// Both arrays hold 50 values, but the Y axis is limited to 1 to 5, so only part of the
 			// rows is in view until the user zooms or pans.
-			double[] arrX = new double[nValues];;
-			double[] arrY = new double[nValues];;
+			double[] arrX = new double[nValues];
+			double[] arrY = new double[nValues];
 			for (int n = 0; n < nValues; n++)
 			{
 				arrX[n] = 10;
@@ -251,7 +251,6 @@ namespace RFCoordinator.Utilities
 
         public static async Task<bool> OnLoadRfeModule()
         {
-            bool bFound = false;
             // On Windows the default discovery is used. On OSX a connect is first tried with the
             // serial drivers found, then without them.
             if (RFCoordinator.Models.AppData.OurOperatingSystemType == OperatingSystemType.WinNT)
@@ -266,11 +265,7 @@ namespace RFCoordinator.Utilities
                 if (OurRfExplorer == null)
                     OurRfExplorer = Rfe.SpectrumAnalyzer.RfExplorer.Connect();
             }
-            if (null != OurRfExplorer)
-            {
-                bFound = true;
-            }
-            if (bFound == false || null == OurRfExplorer)
+            if (null == OurRfExplorer)
             {
                 return false;
             }
@@ -599,9 +594,9 @@ namespace RFCoordinator.Utilities
                     // Each subscan is as wide as the whole configured span, and subscan nx starts
                     // nx widths above the configured start. Example: 470 to 600 gives a width of
                     // 130, so subscan 0 covers 470 to 600 and subscan 1 would cover 600 to 730.
-                    double nStepMHznOfInterest = (double)(Settings.CurrentStopFreqMHz - Settings.CurrentStartFreqMHz);
-					double nStartFreqMHz = (double)(Settings.CurrentStartFreqMHz + (nx * nStepMHznOfInterest));
-					double nStopFreqMHz = (double)(nStartFreqMHz + nStepMHznOfInterest);
+                    double nStepMHzOfInterest = (double)(Settings.CurrentStopFreqMHz - Settings.CurrentStartFreqMHz);
+					double nStartFreqMHz = (double)(Settings.CurrentStartFreqMHz + (nx * nStepMHzOfInterest));
+					double nStopFreqMHz = nStartFreqMHz + nStepMHzOfInterest;
 
 					Subscan subscan = GetSubscan_Real(nStartFreqMHz, nStopFreqMHz);
 
@@ -692,7 +687,6 @@ namespace RFCoordinator.Utilities
 				// The remote object name is built from the license key and the serial number, so
 				// every scan for one device maps to the same name.
 				string strObjectName = $"{Avalonia.Common.Licensor.AssociatedLicenseKey}.{Avalonia.Common.Licensor.AssociatedSerialNumber}.DATA.csv";
-				MyFTP ftp = new MyFTP();
 				// The upload only happens when no object with this name exists yet, so later scans
 				// do not overwrite an earlier upload.
 				bool bExists_DATA = await MyFTP.DoesFileExist(strObjectName);
@@ -747,21 +741,18 @@ namespace RFCoordinator.Utilities
 					break;
 				default:
 					int n = Chart.TraceAmplitudesDBM.Count;
-					int i = nIterations;
 					lstComputedAmplitudes = new List<double>(Chart.TraceAmplitudesDBM);
 					for (int y = 0; y < n; y++)
 					{
 						double sum = 0.0;
-						double avg = 0.0;
-						for (int x = 0; x < i; x++)
+						for (int x = 0; x < nIterations; x++)
 						{
 							// Every stored trace must be at least as long as the current trace, or
 							// this index throws. Traces of equal length hold because each scan
 							// uses the same span and sweep size.
 							sum += Chart.PrevTraces_AmplitudesDBM[x][y];
 						}
-						avg = sum / i;
-						lstComputedAmplitudes[y] = avg;
+						lstComputedAmplitudes[y] = sum / nIterations;
 					}
 					break;
 			}

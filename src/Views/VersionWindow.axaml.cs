@@ -67,9 +67,9 @@ public partial class VersionWindow : Window
     /// </summary>
     public async void btn_OnClick(object sender, RoutedEventArgs e)
     {
-        ProgressBar _progressBar = (ProgressBar)this.FindControl<ProgressBar>("progressBar");
-        TextBlock _txtLatest = (TextBlock)this.FindControl<TextBlock>("LatestVersionTextBlock");
-        Button _btnCheck = (Button)this.FindControl<Button>("BtnCheck");
+        ProgressBar _progressBar = this.FindControl<ProgressBar>("progressBar");
+        TextBlock _txtLatest = this.FindControl<TextBlock>("LatestVersionTextBlock");
+        Button _btnCheck = this.FindControl<Button>("BtnCheck");
 
         switch ((sender as Button).Name)
         {
