@@ -93,7 +93,7 @@ namespace RFCoordinator
                         // The rest of start-up only runs when the analyzer reports exactly 112
                         // sweep points; any other sweep size shows an error and closes every
                         // window before licensing is attempted.
-                        if (Models.Device.SweepPoints != 112)
+                        if (Models.Device.SweepPoints != Models.Subscan.MAX_SUBSCAN_SIZE)
                         {
                             await Utilities.Support.ErrorMessage_RFExplorer_InvalidSweepSteps((int)Models.Device.SweepPoints);
                             Utilities.Support.CloseAllWindows();

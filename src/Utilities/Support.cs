@@ -488,7 +488,7 @@ namespace RFCoordinator.Utilities
 
 					// Only a sweep with exactly 112 points is copied. Any other length leaves the
 					// subscan empty, but it is still added to Scan.Subscans.
-					if (112 == nSweepSteps)
+					if (Subscan.MAX_SUBSCAN_SIZE == nSweepSteps)
 					{
 						for (int n = 0; n < nSweepSteps; n++)
 						{
