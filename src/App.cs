@@ -1,24 +1,23 @@
-#pragma warning disable CS0105
-using global::System;
-using global::System.Collections.Generic;
-using global::System.IO;
-using global::System.Linq;
-using global::System.Net.Http;
-using global::System.Threading;
-using global::System.Threading.Tasks;
-using global::Avalonia;
-using global::Avalonia.Controls;
-using global::Avalonia.Controls.ApplicationLifetimes;
-using global::Avalonia.Data;
-using global::Avalonia.Input;
-using global::Avalonia.Markup.Xaml;
-using global::Avalonia.Media;
-using global::Avalonia.Media.Imaging;
-using global::Avalonia.Platform;
-using global::Avalonia.Markup.Xaml.MarkupExtensions;
-using global::Avalonia.Markup.Xaml.Styling;
-using global::MsBox.Avalonia.Enums;
-using global::RFCoordinator.ViewModels;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Data;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using Avalonia.Platform;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Markup.Xaml.Styling;
+using MsBox.Avalonia.Enums;
+using RFCoordinator.ViewModels;
 
 namespace RFCoordinator
 {
