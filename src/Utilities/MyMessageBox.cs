@@ -144,16 +144,16 @@ namespace RFCoordinator.Utilities
 
         public static async Task ShowCouldNotConnect()
         {
-            string strEole = Environment.NewLine;
+            string strNewLine = Environment.NewLine;
             string strMsg = "The application failed to detect an RF Explorer device -- the most common causes are mentioned below...";
-            string strMsg1 = String.Format("(1) Please check that the Silicon Labs USB driver is properly installed. The latest CP210x VCP Windows and Mac OSXdrivers can be downloaded from here:{0}{1}", strEole, "https://www.silabs.com/developers/usb-to-uart-bridge-vcp-drivers?tab=downloads");
+            string strMsg1 = String.Format("(1) Please check that the Silicon Labs USB driver is properly installed. The latest CP210x VCP Windows and Mac OSXdrivers can be downloaded from here:{0}{1}", strNewLine, "https://www.silabs.com/developers/usb-to-uart-bridge-vcp-drivers?tab=downloads");
             string strMsg2 = "(2) Please try a different USB cable -- they are not all created equal.  An RF Explorer device requires that a cable support BOTH power and data.  This is the most common problem.";
             string strMsg3 = "(3) Another common problem is the USB cable is not securely attached to the device. Make sure the cable is pushed all the way in.";
             string strMsg4 = "(4) Using the built-in LCD Menu, check that the baud rate is set to 500 Kbps (and not 2.4 Kbps).";
             string strMsg5 = "(5) Make sure the device is in 'Scan' mode and NOT displaying the LCD menu.";
             string strMsg6 = "(6) On Windows, check that Device Manager sees the Silicon Labs CP210x USB driver under the 'Ports' node.\nOn MacOS, open a terminal window and run the command 'ls /dev/tty.SLAB'.  If the device is recognized\nthen the response should be '/dev/tty.SLAB_USBtoUART'";
 
-            string strMessage = String.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}{9}{10}{11}{12}{13}{14}{15}{16}{17}{18}{19}{20}", strEole, strMsg, strEole, strEole, strMsg1, strEole, strEole, strMsg2, strEole, strEole, strMsg3, strEole, strEole, strMsg4, strEole, strEole, strMsg5, strEole, strEole, strMsg6, strEole);
+            string strMessage = String.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}{9}{10}{11}{12}{13}{14}{15}{16}{17}{18}{19}{20}", strNewLine, strMsg, strNewLine, strNewLine, strMsg1, strNewLine, strNewLine, strMsg2, strNewLine, strNewLine, strMsg3, strNewLine, strNewLine, strMsg4, strNewLine, strNewLine, strMsg5, strNewLine, strNewLine, strMsg6, strNewLine);
             await ShowSimple("USB CONNECTION FAILED", strMessage, 1200, 1300);
         }
     }
