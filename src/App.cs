@@ -201,13 +201,12 @@ namespace RFCoordinator
             base.OnFrameworkInitializationCompleted();
         }
         /// <summary>
-        /// Reads the OS from System.OperatingSystem.
+        /// Reads the OS from System.OperatingSystem, as USBSerialDriver does; that answer is never
+        /// null.
         /// </summary>
         private static OperatingSystemType GetOperatingSystemType()
         {
-            var os = System.OperatingSystem.IsWindows() ? OperatingSystemType.WinNT : System.OperatingSystem.IsMacOS() ? OperatingSystemType.OSX
-                : System.OperatingSystem.IsLinux() ? OperatingSystemType.Linux : System.OperatingSystem.IsAndroid() ? OperatingSystemType.Android
-                : System.OperatingSystem.IsIOS() ? OperatingSystemType.iOS : System.OperatingSystem.IsBrowser() ? OperatingSystemType.Browser : OperatingSystemType.Unknown;
+            var os = Utilities.USBSerialDriver.GetOperatingSystemType().Value;
             return os;
         }
     }

@@ -15,8 +15,8 @@ namespace RFCoordinator.Utilities
         /// <summary>
         /// Determines the current operating system.
         /// </summary>
-        /// <returns>The operating system type if available; otherwise, null.</returns>
-        private static OperatingSystemType? GetOperatingSystemType()
+        /// <returns>The operating system type, Unknown where none of the checks match.</returns>
+        internal static OperatingSystemType? GetOperatingSystemType()
         {
             // Every caller treats any system other than Windows and macOS alike.
             return OperatingSystem.IsWindows() ? OperatingSystemType.WinNT : OperatingSystem.IsMacOS() ? OperatingSystemType.OSX
